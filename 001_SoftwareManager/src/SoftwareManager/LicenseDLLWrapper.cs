@@ -146,6 +146,7 @@ namespace SoftwareManager
             LICENSE_ERROR_INSTANCE_HAS_NO_LICENSE,
             LICENSE_ERROR_RETURN_BUFFER_NOT_EMPTY,
             LICENSE_ERROR_UDP_SOCKET_ERROR,
+            LICENSE_OK = LICENSE_ERROR_NONE,
         }
         public DllResponse CheckFile(int Handle, string FilePath)
         {
