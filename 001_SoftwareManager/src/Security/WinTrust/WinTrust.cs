@@ -4,20 +4,13 @@ using System.Runtime.InteropServices;
 namespace Security.WinTrust
 {
   /// <summary>
-  /// The values WinVerifyTrust returns. Success means the embedded signature verified up to a
-  /// trusted root; every other value is a reason why it did not.
+  /// The values of WinVerifyTrust that the signature check looks at. Success means the embedded
+  /// signature verified up to a trusted root; any other value is a reason why it did not.
   /// </summary>
   internal enum WinVerifyTrustResult : uint
   {
     Success = 0,
-    ProviderUnknown = 0x800B0001,
-    ActionUnknown = 0x800B0002,
-    SubjectFormUnknown = 0x800B0003,
-    SubjectNotTrusted = 0x800B0004,
-    FileNotSigned = 0x800B0100,
-    UntrustedRoot = 0x800B0109,
-    SubjectExplicitlyDistrusted = 0x800B0111,
-    SignatureOrFileCorrupt = 0x80096010
+    ProviderUnknown = 0x800B0001
   }
 
   [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
