@@ -102,12 +102,15 @@ namespace AlviZo.CryptoWrappers
                 AesCtx.Mode = CipherMode.CFB;
                 AesCtx.Padding = System.Security.Cryptography.PaddingMode.None;
                 
-                ICryptoTransform Decryptor = AesCtx.CreateDecryptor(AesCtx.Key, AesCtx.IV);
+                using (ICryptoTransform Decryptor = AesCtx.CreateDecryptor(AesCtx.Key, AesCtx.IV))
                 using (MemoryStream MemStrm = new MemoryStream(Encrypted.ToArray()))
                 {
                     using (CryptoStream CrypStrm = new CryptoStream(MemStrm, Decryptor, CryptoStreamMode.Read))
                     {
-                        CrypStrm.Read(Decrypted, 0, Decrypted.Length);
+                        // A read may return fewer bytes than asked for, so it is repeated until the buffer is full.
+                        int TotalRead = 0, BytesRead;
+                        while (TotalRead < Decrypted.Length && (BytesRead = CrypStrm.Read(Decrypted, TotalRead, Decrypted.Length - TotalRead)) > 0)
+                            TotalRead += BytesRead;
                     }
                 }
             }

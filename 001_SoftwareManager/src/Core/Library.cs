@@ -52,8 +52,8 @@ namespace Core
 
     private static class NativeMethods
     {
-      [DllImport("Kernel32", CharSet = CharSet.Ansi)]
-      public static extern unsafe void* LoadLibrary([MarshalAs(UnmanagedType.LPStr)] string path);
+      [DllImport("Kernel32", CharSet = CharSet.Unicode)]
+      public static extern unsafe void* LoadLibrary([MarshalAs(UnmanagedType.LPWStr)] string path);
     }
   }
 }

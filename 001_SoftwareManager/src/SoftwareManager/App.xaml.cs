@@ -78,9 +78,8 @@ namespace SoftwareManager
 
         private void bnShowHelp_Click(object sender, RoutedEventArgs e)
         {
-            // This is a relative path resolved against the current working directory, so nothing
-            // opens if it differs from the application folder.
-            string helpFile = "Help\\softwaremanager_us.chm";
+            // Resolved against the application folder, whatever the working directory is.
+            string helpFile = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), "Help\\softwaremanager_us.chm");
             if (System.IO.File.Exists(helpFile))
             {
                 System.Diagnostics.ProcessStartInfo ps = new System.Diagnostics.ProcessStartInfo();

@@ -23,7 +23,7 @@ namespace AlviZo.IconExtensions
         sizeOptions = BitmapSizeOptions.FromWidthAndHeight(height, height);
       }
 
-      Bitmap bitmap = icon.ToBitmap();
+      using (Bitmap bitmap = icon.ToBitmap())
       try
       {
         var ret = Imaging.CreateBitmapSourceFromHIcon(icon.Handle, System.Windows.Int32Rect.Empty, sizeOptions);

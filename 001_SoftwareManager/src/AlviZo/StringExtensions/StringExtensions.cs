@@ -11,10 +11,11 @@ namespace AlviZo.StringExtensions
   {
     /// <summary>
     /// Each control character maps to a backslash followed by a letter. For example, a newline
-    /// becomes the two characters \ and n.
+    /// becomes the two characters \ and n. A backslash itself is doubled, first.
     /// </summary>
     private static Dictionary<string, string> replacementMap = new Dictionary<string, string>
         {
+            {"\\", "\\\\"},
             {"\n", "\\n"},
             {"\r", "\\r"},
             {"\t", "\\t"},
@@ -32,12 +33,8 @@ namespace AlviZo.StringExtensions
 
     public static string Unescape(this string str)
     {
-      foreach (var replacement in replacementMap)
-      {
-        str = str.Replace(replacement.Value, replacement.Key);
-      }
-
-      return str;
+      // One pass, so an escaped backslash is never read again as the start of a sequence.
+      return Regex.Replace(str, @"\\[\\nrt]", match => replacementMap.First(replacement => replacement.Value == match.Value).Key);
     }
 
     /// <summary>

@@ -335,12 +335,8 @@ namespace SoftwareManager.UserControls
                     listToFile.Add(logEntry);
                 }
 
-                // The JSON is only widened by text replacement; a message that itself contains the
-                // sequences ":", "," or },{ gets changed as well.
-                string jsonString = Newtonsoft.Json.JsonConvert.SerializeObject(listToFile);
-                jsonString = jsonString.Replace("\":\"", "\": \"");
-                jsonString = jsonString.Replace("\",\"", "\",\t\"");
-                jsonString = jsonString.Replace("},{", "},\r\n{");
+                // The serializer widens the JSON itself, so the messages are written as they are.
+                string jsonString = Newtonsoft.Json.JsonConvert.SerializeObject(listToFile, Newtonsoft.Json.Formatting.Indented);
                 System.IO.File.WriteAllText(dialog.FileName, jsonString);
             }
         }

@@ -13,6 +13,7 @@ namespace AlviZo.StringExtensions
     {
         private static Dictionary<string, string> replacementMap = new Dictionary<string, string>()
         {
+            {"\\","\\\\"},
             {"\n","\\n"},
             {"\r","\\r"},
             {"\t","\\t"},
@@ -22,8 +23,8 @@ namespace AlviZo.StringExtensions
         {
             foreach (var item in replacementMap)
             {
-                // Escape works key by key and Unescape works value by value, so text that already
-                // holds a literal backslash-n comes back as a newline after Unescape.
+                // The backslash comes first, so the backslashes added for the control characters
+                // are not doubled.
                 str = str.Replace(item.Key, item.Value);
             }
             return str;
@@ -31,11 +32,8 @@ namespace AlviZo.StringExtensions
 
         public static string Unescape(this string str)
         {
-            foreach (var item in replacementMap)
-            {
-                str = str.Replace(item.Value, item.Key);
-            }
-            return str;
+            // One pass, so an escaped backslash is never read again as the start of a sequence.
+            return Regex.Replace(str, @"\\[\\nrt]", match => replacementMap.First(item => item.Value == match.Value).Key);
         }
 
 		public static string GetNumericals(this string str, bool isInt = false)

@@ -225,7 +225,11 @@ namespace SoftwareManager.TabControl.Tabs
                         }
                     }
                 }
-                catch { }
+                catch (Exception ex)
+                {
+                    // The service is still installed, but the user is told that the rule is missing.
+                    MessageBox.Show(ex.Message, Properties.Resources.LicenseServerFirewallPromptTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
+                }
                 #endregion
                 ToggleInstalled();
                 ToggleStartStop();

@@ -95,6 +95,7 @@ namespace SoftwareManager.TabControl.Tabs {
             }
 
             settingsDictionary["SoftwareManager"].interfaceInstance.WriteSettings(); // Software Manager program restart
+            UpdateApplyButton();
         }
 
         private void Button_Loaded(object sender, RoutedEventArgs e) {

@@ -111,10 +111,15 @@ namespace SoftwareManager.TabControl.Tabs.Settings {
                 }
 
                 service.controller.Stop();
-                // WaitForStatus has no timeout here, so the UI blocks until each state is reached.
-                service.controller.WaitForStatus(ServiceControllerStatus.Stopped);
-                service.controller.Start();
-                service.controller.WaitForStatus(ServiceControllerStatus.Running);
+                // The UI blocks until each state is reached, or for at most 30 seconds each; a
+                // service that does not get there is reported.
+                try {
+                    service.controller.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(30));
+                    service.controller.Start();
+                    service.controller.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(30));
+                } catch (System.ServiceProcess.TimeoutException ex) {
+                    MessageBox.Show(ex.Message, Properties.Resources.LicenseServerSettingsRestartTit);
+                }
             }
         }
     }

@@ -115,6 +115,9 @@ namespace SoftwareManager.TabControl.Tabs.Settings {
 
                 file.Close();
             }
+
+            // What is saved is the new starting point, so Apply and the restart prompt see no change.
+            original = new JObject(options);
         }
     }
 }
