@@ -114,14 +114,14 @@ namespace SoftwareManager
         /// </summary>
         public int NewHandle()
         {
-            int hMain = NativeMethods.LicenseDll_SpawnInstance();
+            int handle = NativeMethods.LicenseDll_SpawnInstance();
             if (Handles.Count == 0)
             {
-                MainHandle = hMain;
+                MainHandle = handle;
             }
 
-            Handles.Add(hMain);
-            return hMain;
+            Handles.Add(handle);
+            return handle;
         }
 
 

@@ -18,13 +18,13 @@ namespace SoftwareManager
     {
         public MainWindow()
         {
-            string presetClickOnceSettings;
-            string presetClickOnceNoticePath;
+            string presetSettingsRoot;
+            string presetSettingsFile;
 
             TabControl.Tabs.Settings.SettingsHolder presetSettings = new TabControl.Tabs.Settings.SettingsHolder();
             // Fills presetSettings and the two out values before any UI exists, so the saved
             // language is known before InitializeComponent.
-            TabControl.Tabs.SettingsTab.GetSoftwareManagerSettings(ref presetSettings, out presetClickOnceSettings, out presetClickOnceNoticePath);
+            TabControl.Tabs.SettingsTab.GetSoftwareManagerSettings(ref presetSettings, out presetSettingsRoot, out presetSettingsFile);
             string currentCulture = presetSettings.GetOption<string>("Language");
             // Falls back to the current thread culture when no "Language" option is stored.
             App.currentLanguage = presetSettings.GetOption<string>("Language") ?? Thread.CurrentThread.CurrentCulture.Name;

@@ -402,19 +402,19 @@ namespace SoftwareManager
                         {
                             var product = ReservationJson[constReservation.Key]["Product"].ToString();
 
-                            List<string> removeProducts = new List<string>();
+                            List<string> removeClients = new List<string>();
                             foreach ( KeyValuePair<string, JToken> constClient in constReservation.Value.Value<JObject>())
                             {
                                 // Remove the search value for the same client with a reservation that is not being used
                                 if ((int?)ClientJson[constClient.Key]["Products"][product] != (int)LicenseUseCase.IN_USE_NO_RESERVATION_ASSIGNED)
                                 {
-                                    removeProducts.Add(constClient.Key);
+                                    removeClients.Add(constClient.Key);
                                 }
                             }
                             //Remove all invalid reservations
-                            foreach (string removeProduct in removeProducts)
+                            foreach (string removeClient in removeClients)
                             {
-                                constReservation.Value.Value<JObject>().Remove(removeProduct);
+                                constReservation.Value.Value<JObject>().Remove(removeClient);
 
                                 //If there are no valid reservations anymore, remove the reservation too
                                 if (constReservation.Value.Value<JObject>().Count == 0)
@@ -509,17 +509,17 @@ namespace SoftwareManager
                             var amount = remainingConstReservation.Value.Value<JObject>().Count + ClientKeys[user.Name][product].Value<JObject>().Count;
                             if ( amount < nextSelectAmount || nextSelectAmount == 0)
                             {
-                                nextSelectUser = remainingConstReservation.Key;
-                                nextSelectReservation = user.Name;
+                                nextSelectReservation = remainingConstReservation.Key;
+                                nextSelectUser = user.Name;
 
                                 nextSelectAmount     = amount;
                             }
                         }
                     }
 
-                    ReservationJson[nextSelectUser]["Used By"]      = nextSelectReservation;
-                    var assignedProduct = ReservationJson[nextSelectUser]["Product"];
-                    ClientJson[nextSelectReservation]["Products"][assignedProduct.ToString() ] = (int)LicenseUseCase.IN_USE_RESERVATION_ASSIGNED;
+                    ReservationJson[nextSelectReservation]["Used By"]      = nextSelectUser;
+                    var assignedProduct = ReservationJson[nextSelectReservation]["Product"];
+                    ClientJson[nextSelectUser]["Products"][assignedProduct.ToString() ] = (int)LicenseUseCase.IN_USE_RESERVATION_ASSIGNED;
 
                     RedistributeReservations();
                 }
@@ -574,11 +574,11 @@ namespace SoftwareManager
                 {
                     string[] ProductArray = Products.Split((string[])null,StringSplitOptions.RemoveEmptyEntries);
                     string ListOfReleasedProducts = "";
-                    foreach (string Open in ProductArray)
+                    foreach (string Product in ProductArray)
                     {
-                        ReleaseProduct(Open, ConnectionID);
+                        ReleaseProduct(Product, ConnectionID);
                         string Name;
-                        GetProductName(Open, out Name);
+                        GetProductName(Product, out Name);
                         if (Name.Length > 0)
                         {
                             if( ListOfReleasedProducts.Length > 0 )

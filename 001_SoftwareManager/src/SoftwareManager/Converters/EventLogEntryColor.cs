@@ -12,7 +12,7 @@ namespace SoftwareManager.Converters
         /// Keeps one brush per entry type: the first brush built for a type is stored and returned
         /// on every later call, so bound items share it.
         /// </summary>
-        private static Dictionary<EventLogEntryType, object> ConvertedImages = new Dictionary<EventLogEntryType, object>();
+        private static Dictionary<EventLogEntryType, object> ConvertedBrushes = new Dictionary<EventLogEntryType, object>();
 
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
@@ -30,12 +30,12 @@ namespace SoftwareManager.Converters
                 brush = new SolidColorBrush(Colors.Orange);
             }
 
-            if (!ConvertedImages.ContainsKey(type))
+            if (!ConvertedBrushes.ContainsKey(type))
             {
-                ConvertedImages[type] = brush;
+                ConvertedBrushes[type] = brush;
             }
 
-            return ConvertedImages[type];
+            return ConvertedBrushes[type];
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

@@ -144,14 +144,14 @@ namespace SoftwareManager.UserControls
 
         private void lvEventLogList_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            ListView sampleListView = sender as ListView;
-            GridView sampleGrid = sampleListView.View as GridView;
+            ListView listView = sender as ListView;
+            GridView gridView = listView.View as GridView;
             // Width left for resizable columns: the list width minus the vertical scrollbar and
             // the right margin. Auto-width (NaN) columns are subtracted in the loop below.
-            double fixedWidth = sampleListView.ActualWidth - SystemParameters.VerticalScrollBarWidth - sampleListView.Margin.Right;
+            double availableWidth = listView.ActualWidth - SystemParameters.VerticalScrollBarWidth - listView.Margin.Right;
             double allocatedSpace = 0;
 
-            foreach (GridViewColumn col in sampleGrid.Columns)
+            foreach (GridViewColumn col in gridView.Columns)
             {
                 if (!double.IsNaN(col.Width))
                 {
@@ -159,18 +159,18 @@ namespace SoftwareManager.UserControls
                 }
                 else
                 {
-                    fixedWidth -= col.ActualWidth;
+                    availableWidth -= col.ActualWidth;
                 }
             }
 
-            foreach (GridViewColumn col in sampleGrid.Columns)
+            foreach (GridViewColumn col in gridView.Columns)
             {
                 if (!double.IsNaN(col.Width))
                 {
                     // Each sized column keeps its share of the total. Example: 80 of 760 allocated
                     // with 700 available gives 80/760*700-15, about 58.7.
                     double ratio = col.ActualWidth / allocatedSpace;
-                    col.Width = Math.Max(ratio * fixedWidth - 15, 0);
+                    col.Width = Math.Max(ratio * availableWidth - 15, 0);
                 }
             }
         }

@@ -194,14 +194,14 @@ namespace SoftwareManager.TabControl.Tabs
                     string exePath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), @"Dll\LicenseService.exe");
                     var firewallPolicy = (INetFwPolicy2)Activator.CreateInstance(System.Type.GetTypeFromProgID("HNetCfg.FwPolicy2"));
                     var Rules = firewallPolicy.Rules;
-                    bool HasRunBefore = false;
+                    bool HasFirewallRule = false;
                     foreach (INetFwRule rule in Rules)
                     {
                         // Paths are compared without regard to case. A rule with no application
                         // name yields null, and the "== true" comparison counts that as no match.
-                        HasRunBefore |= (rule as NetFwTypeLib.INetFwRule).ApplicationName?.ToUpper().Equals(exePath.ToUpper()) == true;
+                        HasFirewallRule |= (rule as NetFwTypeLib.INetFwRule).ApplicationName?.ToUpper().Equals(exePath.ToUpper()) == true;
                     }
-                    if (!HasRunBefore)
+                    if (!HasFirewallRule)
                     {
 
                         MessageBoxResult result = MessageBox.Show(Properties.Resources.LicenseServerFirewallPrompt, Properties.Resources.LicenseServerFirewallPromptTitle, MessageBoxButton.YesNoCancel);
@@ -416,16 +416,16 @@ namespace SoftwareManager.TabControl.Tabs
                     // The target keeps the original file name inside the settings root. The copy
                     // is skipped when the user picked the file already in place, because copying a
                     // file onto itself would fail.
-                    string LicenseFolderPath = Path.Combine(SoftwareManagerRoot, Path.GetFileName(FilePath));
-                    new FileInfo(LicenseFolderPath).Directory.Create();
-                    if (!LicenseFolderPath.Equals(FilePath))
+                    string LicenseFilePath = Path.Combine(SoftwareManagerRoot, Path.GetFileName(FilePath));
+                    new FileInfo(LicenseFilePath).Directory.Create();
+                    if (!LicenseFilePath.Equals(FilePath))
                     {
-                        File.Copy(FilePath, LicenseFolderPath, true);
+                        File.Copy(FilePath, LicenseFilePath, true);
                     }
 
                     // Stored as UTC ticks, which are 100 ns units since 0001-01-01.
                     settingsHolder.SetOption("License File Install Time", DateTime.UtcNow.Ticks);
-                    settingsHolder.SetOption("License File Path", LicenseFolderPath);
+                    settingsHolder.SetOption("License File Path", LicenseFilePath);
                     settingsHolder.SetOption("ADEnabled", true);
                     settingsHolder.DumpOptions();
 
@@ -439,7 +439,7 @@ namespace SoftwareManager.TabControl.Tabs
                     string[] FilesToMove = FilesInRoot.Concat(PPFilesInRoot).ToArray();
                     foreach (string file in FilesToMove)
                     {
-                        if (!LicenseFolderPath.Equals(file))
+                        if (!LicenseFilePath.Equals(file))
                         {
                             string destPath = Path.Combine(PrevDirectory, Path.GetFileName(file));
                             if (File.Exists(destPath)) File.Delete(destPath);
@@ -618,14 +618,14 @@ namespace SoftwareManager.TabControl.Tabs
         private int GetTCPPort()
         {
             string ProgramDataPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
-            SettingsHolder li = new SettingsHolder();
-            string letterIgnore = "";
-            string letterIgnore2 = "";
-            SettingsTab.GetLicenseServerSettings(ref li, out letterIgnore, out letterIgnore2);
+            SettingsHolder settingsHolder = new SettingsHolder();
+            string SoftwareManagerRoot = "";
+            string SoftwareManagerOptionFile = "";
+            SettingsTab.GetLicenseServerSettings(ref settingsHolder, out SoftwareManagerRoot, out SoftwareManagerOptionFile);
 
             int defaultPort = 4460; //If nothing else is accesible assume a good value
-            int port = li.GetOption<int?>("ConnectionPort") ?? defaultPort;
-            if (li == null)//If file could not be found/read/parsed
+            int port = settingsHolder.GetOption<int?>("ConnectionPort") ?? defaultPort;
+            if (settingsHolder == null)//If file could not be found/read/parsed
             {
                 return defaultPort;
             }
@@ -648,10 +648,10 @@ namespace SoftwareManager.TabControl.Tabs
             int NHandle = DLLWrapper.NewHandle();
             // Connection timeout of 1000 ms. A failed connection leaves the tree as it was rather
             // than clearing it.
-            int timestamp = 0;//Timestamp ignored
-            int connectionDelay = 1000; //Connection timeout 1000ms
+            int connectionType = 0;
+            int connectTimeout = 1000; //Connection timeout 1000ms
             bool connected = false;
-            LicenseDLLWrapper.DllResponse response = DLLWrapper.ConnectToServer(NHandle, ServerIp, ServerPort, LocalIp, timestamp, connectionDelay);
+            LicenseDLLWrapper.DllResponse response = DLLWrapper.ConnectToServer(NHandle, ServerIp, ServerPort, LocalIp, connectionType, connectTimeout);
             if (response == LicenseDLLWrapper.DllResponse.LICENSE_OK)
             {
                 connected = true;
@@ -665,17 +665,17 @@ namespace SoftwareManager.TabControl.Tabs
             }
 
 
-            int OKResponse;
+            int ResponseSize;
 
 
-            // GetServerInfo yields an id, and GetResponse fetches the JSON text stored under that
-            // id.
-            DLLWrapper.GetServerInfo(NHandle, out OKResponse);
+            // GetServerInfo gives the size of the answer, and GetResponse reads that many bytes of
+            // JSON text.
+            DLLWrapper.GetServerInfo(NHandle, out ResponseSize);
 
             string serverInfo;
 
             bool serverInfoOk = false;
-            LicenseDLLWrapper.DllResponse serverInfoRes = DLLWrapper.GetResponse(out serverInfo, (uint)OKResponse);
+            LicenseDLLWrapper.DllResponse serverInfoRes = DLLWrapper.GetResponse(out serverInfo, (uint)ResponseSize);
             if (serverInfoRes == LicenseDLLWrapper.DllResponse.LICENSE_OK)
             {
                 serverInfoOk = true;
@@ -701,23 +701,23 @@ namespace SoftwareManager.TabControl.Tabs
             foreach (JToken LicenseToken in serverInfoObject["KeyJson"]["LicenseInfo"])
             {
                 JProperty LicenseProperty = (JProperty)LicenseToken;
-                LicenseData Temp = new LicenseData();
-                Temp.ReservedBy = new List<User>();
-                Temp.UsedBy = new List<User>();
+                LicenseData licenseData = new LicenseData();
+                licenseData.ReservedBy = new List<User>();
+                licenseData.UsedBy = new List<User>();
                 string LicenseKey = LicenseProperty.Name;
                 JToken LicenseInfoToken = LicenseProperty.Value;
                 // Licences marked LicenseServerDisabled are left out of the tree entirely.
                 if (LicenseInfoToken.Value<string>("Custom") != "LicenseServerDisabled")
                 {
-                    Temp.Name = LicenseInfoToken.Value<string>("Name");
-                    Temp.Count = LicenseInfoToken.Value<int>("Count");
+                    licenseData.Name = LicenseInfoToken.Value<string>("Name");
+                    licenseData.Count = LicenseInfoToken.Value<int>("Count");
                     JToken UsedInfo = LicenseInfoToken.Value<JToken>("Used By");
 
                     if (UsedInfo == null || UsedInfo.HasValues == false)
                     {
-                        Temp.Used = 0;
-                        Temp.ReservedBy = new List<User>();
-                        Temp.UsedBy = new List<User>();//Need to be clean or it will duplicate the results
+                        licenseData.Used = 0;
+                        licenseData.ReservedBy = new List<User>();
+                        licenseData.UsedBy = new List<User>();//Need to be clean or it will duplicate the results
                     }
                     else
                     {
@@ -731,7 +731,7 @@ namespace SoftwareManager.TabControl.Tabs
                             {
                                 // Reset on each client entry, so any reservations collected for
                                 // earlier ids of the same licence are discarded.
-                                Temp.ReservedBy = new List<User>();
+                                licenseData.ReservedBy = new List<User>();
                                 if (serverInfoObject["ClientJson"][UsedPropertyName] == null)
                                 {
                                     MessageBox.Show("Entry is neither reservation nor client.");
@@ -752,7 +752,7 @@ namespace SoftwareManager.TabControl.Tabs
                                     cVirtual = true;
                                 }
 
-                                Temp.UsedBy.Add(new User() { UserName = cUser, ComputerName = cComp, IsReservation = false, IsVirtual = cVirtual , IPAddress = cVirtIP});
+                                licenseData.UsedBy.Add(new User() { UserName = cUser, ComputerName = cComp, IsReservation = false, IsVirtual = cVirtual , IPAddress = cVirtIP});
                             }
                             else
                             {
@@ -783,7 +783,7 @@ namespace SoftwareManager.TabControl.Tabs
                                                 }
                                             }                                           
                                             string rCompName = serverInfoObject["ReservationJson"][reservationPropertyName]["ComputerName"].ToObject<string>();
-                                            Temp.ReservedBy.Add(new User() { UserName = rName, ComputerName = rCompName, IsReservation = true, IsVirtual = false, IPAddress = "" });
+                                            licenseData.ReservedBy.Add(new User() { UserName = rName, ComputerName = rCompName, IsReservation = true, IsVirtual = false, IPAddress = "" });
                                             break;
                                         }
                                         else
@@ -797,7 +797,7 @@ namespace SoftwareManager.TabControl.Tabs
                                             
                                             string rUserName = serverInfoObject["ClientJson"][rClientName]["UserName"].ToObject<string>();
                                             string rCompName = serverInfoObject["ClientJson"][rClientName]["ComputerName"].ToObject<string>();
-                                            Temp.ReservedBy.Add(new User() { UserName = rUserName, ComputerName = rCompName, IsReservation = true, IsVirtual = false, IPAddress = "" });
+                                            licenseData.ReservedBy.Add(new User() { UserName = rUserName, ComputerName = rCompName, IsReservation = true, IsVirtual = false, IPAddress = "" });
                                         }
                                         
                                     }
@@ -813,11 +813,11 @@ namespace SoftwareManager.TabControl.Tabs
                             NewUsed = NewUsed + value;
                         }
 
-                        Temp.Used = NewUsed;
+                        licenseData.Used = NewUsed;
 
                     }
 
-                    licenseDataList.Add(Temp);
+                    licenseDataList.Add(licenseData);
                 }
             }
 

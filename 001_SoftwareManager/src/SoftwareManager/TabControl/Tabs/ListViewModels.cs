@@ -45,8 +45,8 @@ namespace SoftwareManager.TabControl.Tabs {
     /// </summary>
     public class WidthConverter : IValueConverter {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture) {
-            double defaultValue = System.Convert.ToDouble(parameter);
-            double newValue = ((double)value) + defaultValue;
+            double offset = System.Convert.ToDouble(parameter);
+            double newValue = ((double)value) + offset;
             return Math.Max(0, newValue);
         }
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) {

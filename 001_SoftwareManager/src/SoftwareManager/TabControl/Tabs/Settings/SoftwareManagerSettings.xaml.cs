@@ -44,7 +44,7 @@ namespace SoftwareManager.TabControl.Tabs.Settings {
         SettingsTab.SectionContent settings = SettingsTab.settingsDictionary.GetOrCreate("SoftwareManager");
 
         public SoftwareManagerSettings() {
-            SettingsTab.GetSoftwareManagerSettings(ref settings.settings, out string ServerSettingsRoot, out string ServerSettingsOptionsFile);
+            SettingsTab.GetSoftwareManagerSettings(ref settings.settings, out string SoftwareManagerRoot, out string SoftwareManagerOptionsFile);
             settings.interfaceInstance = this;
             InitializeComponent();
         }
