@@ -17,6 +17,7 @@ using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using VendorDefines;
 
 
 namespace SoftwareManager.TabControl.Tabs
@@ -277,7 +278,7 @@ namespace SoftwareManager.TabControl.Tabs
             SettingsTab.GetLicenseServerSettings(ref settingsHolder, out SoftwareManagerRoot, out SoftwareManagerOptionFile);
             // A missing option falls back to 4460. A stored value of 0 is treated as an unreadable
             // configuration, and the interface is not opened.
-            int Port = settingsHolder.GetOption<int?>("ConnectionPort") ?? 4460;
+            int Port = settingsHolder.GetOption<int?>("ConnectionPort") ?? VendorDefinesDefaults.LicenseServerTCPPort;
             if (Port == 0)
             {
                 MessageBox.Show(Properties.Resources.LicenseServerShowInterfaceCouldNotReadConfig);
@@ -623,7 +624,7 @@ namespace SoftwareManager.TabControl.Tabs
             string SoftwareManagerOptionFile = "";
             SettingsTab.GetLicenseServerSettings(ref settingsHolder, out SoftwareManagerRoot, out SoftwareManagerOptionFile);
 
-            int defaultPort = 4460; //If nothing else is accesible assume a good value
+            int defaultPort = VendorDefinesDefaults.LicenseServerTCPPort; //If nothing else is accesible assume a good value
             int port = settingsHolder.GetOption<int?>("ConnectionPort") ?? defaultPort;
             if (settingsHolder == null)//If file could not be found/read/parsed
             {
@@ -637,7 +638,7 @@ namespace SoftwareManager.TabControl.Tabs
             string ServerIp = "127.0.0.1";
             // The client binds to any local address but connects to the server on loopback.
             string LocalIp = "0.0.0.0";
-            int DefaultPort = 4460;
+            int DefaultPort = VendorDefinesDefaults.LicenseServerTCPPort;
             int ServerPort = GetTCPPort();
             if (ServerPort == 0)
             {

@@ -10,6 +10,7 @@ using System;
 using System.ServiceProcess;
 using System.Windows;
 using System.Windows.Controls;
+using VendorDefines;
 
 namespace SoftwareManager.TabControl.Tabs.Settings {
     /// <summary>
@@ -77,7 +78,7 @@ namespace SoftwareManager.TabControl.Tabs.Settings {
             var tb = sender as TextBox;
 
             // An unset port defaults to 4460. A changed port requires a service restart.
-            int value = settings.settings.GetOption<int?>("ConnectionPort") ?? 4460;
+            int value = settings.settings.GetOption<int?>("ConnectionPort") ?? VendorDefinesDefaults.LicenseServerTCPPort;
             settings.settings.SetOriginal("ConnectionPort", value, SettingsHolder.ReqRestart.YesRestart);
 
             tb.Text = $"{value}";
