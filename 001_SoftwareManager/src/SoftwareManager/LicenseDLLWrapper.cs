@@ -181,7 +181,7 @@ namespace SoftwareManager
             {
                 // With a size of zero, an empty array is passed and Output is an empty string.
                 uint bufferSize = 0;
-                int result = NativeMethods.LicenseDll_GetLicenseInfo(Handle, &bufferSize, LicenseQuery);
+                _ = NativeMethods.LicenseDll_GetLicenseInfo(Handle, &bufferSize, LicenseQuery);
                 byte[] buff = new byte[bufferSize];
 
                 fixed (byte* buffPt = buff)
@@ -253,7 +253,7 @@ namespace SoftwareManager
             unsafe
             {
                 uint bufferSize = 0;
-                int result = NativeMethods.LicenseDll_ScanForServers(&bufferSize);
+                _ = NativeMethods.LicenseDll_ScanForServers(&bufferSize);
                 byte[] buff = new byte[bufferSize];
                 fixed (byte* buffPt = buff)
                 {

@@ -25,7 +25,6 @@ namespace SoftwareManager
             // Fills presetSettings and the two out values before any UI exists, so the saved
             // language is known before InitializeComponent.
             TabControl.Tabs.SettingsTab.GetSoftwareManagerSettings(ref presetSettings, out presetSettingsRoot, out presetSettingsFile);
-            string currentCulture = presetSettings.GetOption<string>("Language");
             // Falls back to the current thread culture when no "Language" option is stored.
             App.currentLanguage = presetSettings.GetOption<string>("Language") ?? Thread.CurrentThread.CurrentCulture.Name;
             try
@@ -36,7 +35,7 @@ namespace SoftwareManager
                 Thread.CurrentThread.CurrentCulture = new CultureInfo(App.currentLanguage);
                 Thread.CurrentThread.CurrentUICulture = new CultureInfo(App.currentLanguage);
             }
-            catch (Exception ecx1)
+            catch (Exception)
             {
                 // Something went wrong with the culture info, fall off to default
                 App.currentLanguage = Thread.CurrentThread.CurrentCulture.Name;

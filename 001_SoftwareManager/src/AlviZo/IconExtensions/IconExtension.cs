@@ -26,8 +26,7 @@ namespace AlviZo.IconExtensions
       using (Bitmap bitmap = icon.ToBitmap())
       try
       {
-        var ret = Imaging.CreateBitmapSourceFromHIcon(icon.Handle, System.Windows.Int32Rect.Empty, sizeOptions);
-        return ret;
+        return Imaging.CreateBitmapSourceFromHIcon(icon.Handle, System.Windows.Int32Rect.Empty, sizeOptions);
       }
       catch
       {

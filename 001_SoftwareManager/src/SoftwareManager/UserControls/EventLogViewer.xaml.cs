@@ -95,10 +95,10 @@ namespace SoftwareManager.UserControls
                     }
                 }
             }
-            catch (IndexOutOfRangeException ecx1)
+            catch (IndexOutOfRangeException)
             {
             }
-            catch (Exception ecx2)
+            catch (Exception)
             {
             }
 
@@ -241,7 +241,7 @@ namespace SoftwareManager.UserControls
 
             // The filter is set on the default view, so it is shared by every control bound to the
             // same collection.
-            System.Windows.Data.CollectionView view = (System.Windows.Data.CollectionView)System.Windows.Data.CollectionViewSource.GetDefaultView(lvEventLogList.ItemsSource);
+            System.ComponentModel.ICollectionView view = System.Windows.Data.CollectionViewSource.GetDefaultView(lvEventLogList.ItemsSource);
             view.Filter = new Predicate<object>(FilterFunction);
             
             try

@@ -62,11 +62,9 @@ namespace AlviZo.StringExtensions
 		{
 			StringBuilder sb = new StringBuilder();
 			char[] cc = KeepChars.ToCharArray();
-			char c;
 
-			foreach(char S in str)
+			foreach(char c in str)
 			{
-				c = S;
 				if (Array.IndexOf(cc, c) >= 0)
 					sb.Append(c);
 			}

@@ -107,8 +107,7 @@ namespace SoftwareManager.TabControl.Tabs
             }
             else
             {
-                ServiceControllerStatus Status = ServiceController.controller.Status;
-                if (Status != ServiceControllerStatus.Running)
+                if (ServiceController.controller.Status != ServiceControllerStatus.Running)
                 {
                     bnServerInterface.IsEnabled = false;
                     lbbnServerStartStop.Content = Properties.Resources.LicenseServerButtonStart;
@@ -200,7 +199,7 @@ namespace SoftwareManager.TabControl.Tabs
                     {
                         // Paths are compared without regard to case. A rule with no application
                         // name yields null, and the "== true" comparison counts that as no match.
-                        HasFirewallRule |= (rule as NetFwTypeLib.INetFwRule).ApplicationName?.ToUpper().Equals(exePath.ToUpper()) == true;
+                        HasFirewallRule |= rule.ApplicationName?.ToUpper().Equals(exePath.ToUpper()) == true;
                     }
                     if (!HasFirewallRule)
                     {
@@ -256,7 +255,7 @@ namespace SoftwareManager.TabControl.Tabs
         /// </summary>
         private void ToggleStartStop()
         {
-            ProcessStartInfo processInfo = new ProcessStartInfo(@Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), @"Dll\LicenseService.exe"));
+            ProcessStartInfo processInfo = new ProcessStartInfo(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), @"Dll\LicenseService.exe"));
             processInfo.UseShellExecute = true;
             processInfo.Verb = "runas";
             processInfo.Arguments = "-startstop";
@@ -271,7 +270,6 @@ namespace SoftwareManager.TabControl.Tabs
 
         private void bnServerInterface_Click(object sender, RoutedEventArgs e)
         {
-            string ProgramDataPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
             SettingsHolder settingsHolder = new SettingsHolder();
             string SoftwareManagerRoot = "";
             string SoftwareManagerOptionFile = "";
@@ -321,7 +319,7 @@ namespace SoftwareManager.TabControl.Tabs
             }
 
             //Perform uninstall/install
-            var processInfo = new ProcessStartInfo(@Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), @"Dll\LicenseService.exe"));
+            var processInfo = new ProcessStartInfo(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), @"Dll\LicenseService.exe"));
             processInfo.UseShellExecute = true;
             processInfo.Verb = "runas";
             processInfo.Arguments = arg;
@@ -488,8 +486,7 @@ namespace SoftwareManager.TabControl.Tabs
                 }
                 // Fixed 2 px strip for the hidden log. The other column, if shown, takes all
                 // remaining space as 1*.
-                GridLength LogGridLength = new GridLength(2);
-                LogColumn.Width = LogGridLength;
+                LogColumn.Width = new GridLength(2);
                 LogIsVisible = false;
                 ButtonClicked.Opacity = 0.5;
                 SplitOverviewAndServerInfo.IsEnabled = false;
@@ -509,10 +506,8 @@ namespace SoftwareManager.TabControl.Tabs
                 else
                 {
                     // The licence info pane stays collapsed at 2 px while the log takes the rest.
-                    GridLength NewWidth = new GridLength(2);
-                    GridLength StarWidth = new GridLength(1.0, GridUnitType.Star);
-                    LicenseInfoColumn.Width = NewWidth;
-                    LogColumn.Width = StarWidth;
+                    LicenseInfoColumn.Width = new GridLength(2);
+                    LogColumn.Width = new GridLength(1.0, GridUnitType.Star);
                     SplitOverviewAndServerInfo.IsEnabled = false;
                     SplitOverviewAndServerInfo.Visibility = Visibility.Hidden;
                     LogIsVisible = true;
@@ -534,8 +529,7 @@ namespace SoftwareManager.TabControl.Tabs
                 {
                     LogColumn.Width = new GridLength(1.0, GridUnitType.Star);
                 }
-                GridLength LicenseInfoGridLength = new GridLength(2);
-                LicenseInfoColumn.Width = LicenseInfoGridLength;
+                LicenseInfoColumn.Width = new GridLength(2);
                 LicenseInfoIsVisible = false;
                 ButtonClicked.Opacity = 0.5;
                 SplitOverviewAndServerInfo.IsEnabled = false;
@@ -554,10 +548,8 @@ namespace SoftwareManager.TabControl.Tabs
                 }
                 else
                 {
-                    GridLength NewWidth = new GridLength(2);
-                    GridLength StarWidth = new GridLength(1.0, GridUnitType.Star);
-                    LogColumn.Width = NewWidth;
-                    LicenseInfoColumn.Width = StarWidth;
+                    LogColumn.Width = new GridLength(2);
+                    LicenseInfoColumn.Width = new GridLength(1.0, GridUnitType.Star);
                     SplitOverviewAndServerInfo.IsEnabled = false;
                     SplitOverviewAndServerInfo.Visibility = Visibility.Hidden;
                     LicenseInfoIsVisible = true;
@@ -618,7 +610,6 @@ namespace SoftwareManager.TabControl.Tabs
         /// </summary>
         private int GetTCPPort()
         {
-            string ProgramDataPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
             SettingsHolder settingsHolder = new SettingsHolder();
             string SoftwareManagerRoot = "";
             string SoftwareManagerOptionFile = "";
@@ -705,7 +696,6 @@ namespace SoftwareManager.TabControl.Tabs
                 LicenseData licenseData = new LicenseData();
                 licenseData.ReservedBy = new List<User>();
                 licenseData.UsedBy = new List<User>();
-                string LicenseKey = LicenseProperty.Name;
                 JToken LicenseInfoToken = LicenseProperty.Value;
                 // Licences marked LicenseServerDisabled are left out of the tree entirely.
                 if (LicenseInfoToken.Value<string>("Custom") != "LicenseServerDisabled")
@@ -806,12 +796,9 @@ namespace SoftwareManager.TabControl.Tabs
                                 }
                             }
 
-                            JToken ValueToken = UsedProperty.Value;
-
                             // Used is the sum of the counts in "Used By", whether they come from a
                             // client or a reservation. For example, {a:1, b:2} gives Used = 3.
-                            int value = ValueToken.ToObject<int>();
-                            NewUsed = NewUsed + value;
+                            NewUsed = NewUsed + UsedProperty.Value.ToObject<int>();
                         }
 
                         licenseData.Used = NewUsed;
@@ -891,8 +878,7 @@ namespace SoftwareManager.TabControl.Tabs
             {
                 return false;
             }
-            ServiceControllerStatus Status = ServiceController.controller.Status;
-            if (Status != ServiceControllerStatus.Running)
+            if (ServiceController.controller.Status != ServiceControllerStatus.Running)
             {                
                 return false;
             }

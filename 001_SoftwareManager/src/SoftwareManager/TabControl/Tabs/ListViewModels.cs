@@ -117,8 +117,7 @@ namespace SoftwareManager.TabControl.Tabs {
 
         public override string ToString() {
             // Shows available over total, e.g. Count 10 and Used 3 give "Name - 7/10 Licenses".
-            var strb = new StringBuilder($"{Name} - {Count - Used}/{Count} Licenses");
-            return strb.ToString();
+            return $"{Name} - {Count - Used}/{Count} Licenses";
         }
     }
 

@@ -108,9 +108,7 @@ namespace SoftwareManager.TabControl.Tabs.Settings {
                 // at the end of the file.
                 file.SetLength(0);
 
-                System.Text.Encoding encoding = System.Text.Encoding.Default;
-
-                byte[] bytes = encoding.GetBytes(jsonToWrite);
+                byte[] bytes = Encoding.Default.GetBytes(jsonToWrite);
                 file.Write(bytes, 0, bytes.Length);
 
                 file.Close();
